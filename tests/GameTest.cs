@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Footsteps;
 using RimWorld;
 using Verse;
 using Verse.Sound;
@@ -49,12 +48,14 @@ namespace Footsteps.Tests
             foreach (var field in typeof(FootstepsSettings).GetFields()) field.SetValue(to, field.GetValue(from));
         }
 
+        protected static TerrainDef Terrain(string name) => DefDatabase<TerrainDef>.GetNamedSilentFail(name);
+
         /// <summary>A map whose cell (i, 0, 0) has the i-th terrain.</summary>
         protected static Map NewMap(params string[] terrains)
         {
             var map = new Map();
             for (int i = 0; i < terrains.Length; i++)
-                map.terrainGrid.SetTerrain(new IntVec3(i, 0, 0), DefDatabase<TerrainDef>.GetNamedSilentFail(terrains[i]));
+                map.terrainGrid.SetTerrain(new IntVec3(i, 0, 0), Terrain(terrains[i]));
             return map;
         }
 
@@ -70,17 +71,6 @@ namespace Footsteps.Tests
         {
             pawn.pather.StartPath(Enumerable.Range(pawn.Position.x + 1, cells).Select(x => new IntVec3(x, 0, 0)));
             while (pawn.pather.MovingNow) pawn.Tick();
-        }
-
-        /// <summary>The profile chosen for one selected colonist's steps onto the given terrain, read from the debug log.</summary>
-        protected static string ProfileOn(string terrain, Action<Map> setup = null)
-        {
-            Settings.enableDebugLogging = true;
-            var map = NewMap("Soil", terrain);
-            setup?.Invoke(map);
-            Log.Lines.Clear();
-            Walk(Spawn(map, selected: true), 1);
-            return Log.Lines.Last().Contains("fallback") ? "fallback" : Log.Lines.Last().Split(": ").Last().Split(" -> ")[0];
         }
     }
 }

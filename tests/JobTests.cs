@@ -5,6 +5,7 @@ using PerspectiveShift;
 using UnityEngine;
 using Verse;
 using Verse.AI;
+using Verse.Sound;
 using Xunit;
 
 namespace Footsteps.Tests
@@ -45,7 +46,7 @@ namespace Footsteps.Tests
         {
             var pawn = Spawn(NewMap("Soil", "Soil", "Soil"));
             Walk(pawn, 2);
-            Assert.Equal(new[] { 1, 1, 2, 2 }, Verse.Sound.SoundStarter.Played.Select(p => p.Cell.x));
+            Assert.Equal(new[] { 1, 1, 2, 2 }, SoundStarter.Played.Select(p => p.Cell.x));
         }
 
         [Fact]
@@ -65,9 +66,9 @@ namespace Footsteps.Tests
             var avatar = new Avatar(pawn);
             avatar.ProcessMovement(new Vector3(0.3f, 0f, 0f));
             avatar.ProcessMovement(new Vector3(0.3f, 0f, 0f));
-            Assert.Equal(new IntVec3(1, 0, 0), Assert.Single(Verse.Sound.SoundStarter.Played).Cell);
+            Assert.Equal(new IntVec3(1, 0, 0), Assert.Single(SoundStarter.Played).Cell);
             avatar.ProcessMovement(new Vector3(0.3f, 0f, 0f));
-            Assert.Single(Verse.Sound.SoundStarter.Played);
+            Assert.Single(SoundStarter.Played);
         }
 
         [Fact]

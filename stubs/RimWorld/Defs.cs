@@ -11,7 +11,6 @@ namespace Verse
     public class Def
     {
         public string defName;
-        public string label;
         public List<DefModExtension> modExtensions;
 
         public T GetModExtension<T>() where T : DefModExtension => modExtensions?.OfType<T>().FirstOrDefault();
@@ -55,7 +54,6 @@ namespace Verse
     public class ThingDefCountClass
     {
         public ThingDef thingDef;
-        public int count;
     }
 
     public class StuffCategoryDef : Def

@@ -243,7 +243,7 @@ namespace Verse
                         crossRefs.Add(() => list.Add(Named(item, text)));
                     else if (item == typeof(ThingDefCountClass))
                     {
-                        var count = new ThingDefCountClass { count = int.Parse(text) };
+                        var count = new ThingDefCountClass();
                         list.Add(count);
                         crossRefs.Add(() => count.thingDef = (ThingDef)Named(typeof(ThingDef), li.Name.LocalName));
                     }

@@ -12,14 +12,14 @@ namespace Verse
 
 namespace Verse.Sound
 {
-    public enum MaintenanceType { None, PerTick, PerFrame }
+    public enum MaintenanceType { None }
 
     public struct SoundInfo
     {
         public TargetInfo Target;
         public float volumeFactor;
 
-        public static SoundInfo InMap(TargetInfo target, MaintenanceType maint = MaintenanceType.None) =>
+        public static SoundInfo InMap(TargetInfo target, MaintenanceType maint) =>
             new SoundInfo { Target = target, volumeFactor = 1f };
     }
 
