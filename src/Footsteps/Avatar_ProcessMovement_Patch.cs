@@ -68,10 +68,10 @@ namespace Footsteps
 
         public static void Postfix(object __instance, Vector3? __state)
         {
-            Vector3? posateyever = (Vector3?)physPosField.GetValue(__instance);
-            if (__state == null || posateyever == null) return;
+            Vector3? physPos = (Vector3?)physPosField.GetValue(__instance);
+            if (__state == null || physPos == null) return;
             Vector3 oldPos = __state.Value;
-            Vector3 newPos = posateyever.Value;
+            Vector3 newPos = physPos.Value;
 
             Pawn pawn = (Pawn)pawnField.GetValue(__instance);
 
