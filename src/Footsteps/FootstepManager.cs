@@ -238,7 +238,7 @@ namespace Footsteps
         /// </summary>
         private static void PlayFootstepAt(Pawn pawn, IntVec3 cell)
         {
-            global::Verse.Map map = pawn.Map;
+            Map map = pawn.Map;
             TerrainDef terrain = map.terrainGrid.TerrainAt(cell);
 
             FootstepProfileDef sound = terrain.GetModExtension<FootstepExtension>()?.footstepProfile;
@@ -268,7 +268,7 @@ namespace Footsteps
             // a creak sound is set; the default chance of 0 never picks it.
             SoundDef soundToPlay = sound.creakSound != null && Rand.Chance(sound.creakChance) ? sound.creakSound : sound.soundDef;
 
-            global::Verse.Sound.SoundInfo info = global::Verse.Sound.SoundInfo.InMap(new TargetInfo(cell, map), MaintenanceType.None);
+            SoundInfo info = SoundInfo.InMap(new TargetInfo(cell, map), MaintenanceType.None);
             info.volumeFactor = FootstepsMod.settings.volume;
             soundToPlay.PlayOneShot(info);
 
