@@ -140,17 +140,17 @@ namespace Footsteps
             }
 
             // The sound uses the cell being entered, and a new cell restarts the count.
-            IntVec3 currentCell = pather.nextCell;
+            IntVec3 nextCell = pather.nextCell;
 
             PawnState state = states.GetValue(pawn, _ => new PawnState());
 
             float movePercent = pather.MovePercentage;
 
-            if (currentCell != state.lastNextCell)
+            if (nextCell != state.lastNextCell)
             {
                 state.lastFootstepIndex = 0;
                 state.lastMovePercent = 0f;
-                state.lastNextCell = currentCell;
+                state.lastNextCell = nextCell;
             }
 
             // A drop of more than the epsilon means progress restarted toward the same cell; float
@@ -172,7 +172,7 @@ namespace Footsteps
             // A large jump in progress between calls plays each missed step, all at the same cell.
             for (int i = state.lastFootstepIndex + 1; i <= currentFootstepIndex; i++)
             {
-                PlayFootstepAt(pawn, currentCell);
+                PlayFootstepAt(pawn, nextCell);
             }
             state.lastFootstepIndex = currentFootstepIndex;
             state.lastMovePercent = movePercent;
@@ -241,32 +241,32 @@ namespace Footsteps
             Map map = pawn.Map;
             TerrainDef terrain = map.terrainGrid.TerrainAt(cell);
 
-            FootstepProfileDef sound = terrain.GetModExtension<FootstepExtension>()?.footstepProfile;
-            if (sound == null)
+            FootstepProfileDef profile = terrain.GetModExtension<FootstepExtension>()?.footstepProfile;
+            if (profile == null)
             {
-                sound = autoAssignedProfiles.TryGetValue(terrain, out FootstepProfileDef a) ? a : null;
+                profile = autoAssignedProfiles.TryGetValue(terrain, out FootstepProfileDef assigned) ? assigned : null;
             }
 
             if (map.snowGrid.GetDepth(cell) > SnowDepthThreshold)
             {
-                sound = DefsOf.FS_Snowy;
+                profile = DefsOf.FS_Snowy;
             }
 
             if (map.thingGrid.ThingsAt(cell).Any(t => t is Plant))
             {
-                sound = DefsOf.FS_Bushes;
+                profile = DefsOf.FS_Bushes;
             }
 
             bool usedFallback = false;
-            if (sound == null)
+            if (profile == null)
             {
-                sound = DefsOf.FS_Stoney;
+                profile = DefsOf.FS_Stoney;
                 usedFallback = true;
             }
 
             // The creak sound replaces the normal one with probability creakChance, and only when
             // a creak sound is set; the default chance of 0 never picks it.
-            SoundDef soundToPlay = sound.creakSound != null && Rand.Chance(sound.creakChance) ? sound.creakSound : sound.soundDef;
+            SoundDef soundToPlay = profile.creakSound != null && Rand.Chance(profile.creakChance) ? profile.creakSound : profile.soundDef;
 
             SoundInfo info = SoundInfo.InMap(new TargetInfo(cell, map), MaintenanceType.None);
             info.volumeFactor = FootstepsMod.settings.volume;
@@ -283,7 +283,7 @@ namespace Footsteps
                 }
                 else
                 {
-                    Log.Message($"[Footsteps] {pawnName} walked on {terrain.defName}: {sound.defName} -> {soundToPlay.defName}");
+                    Log.Message($"[Footsteps] {pawnName} walked on {terrain.defName}: {profile.defName} -> {soundToPlay.defName}");
                 }
             }
         }
