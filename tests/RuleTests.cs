@@ -71,8 +71,8 @@ namespace Footsteps.Tests
             map.snowGrid.SetDepth(new IntVec3(3, 0, 0), 0.06f);
             map.snowGrid.SetDepth(new IntVec3(4, 0, 0), 0.5f);
             GenSpawn.Spawn(new Plant(), new IntVec3(4, 0, 0), map);
-            Walk(Spawn(map), 6);
-            Table.Remove(Terrain("Test_ExplicitWater"));
+            try { Walk(Spawn(map), 6); }
+            finally { Table.Remove(Terrain("Test_ExplicitWater")); }
             Assert.Equal(new[] { "Test_Sound", "FS_Water_Sound", "FS_Snowy_Sound", "FS_Bushes_Sound", "FS_Stoney_Sound", "Test_Creak" }, Played.Where((_, i) => i % 2 == 0));
             Assert.All(SoundStarter.Played, p => Assert.Equal(0.3f, p.Volume));
         }
